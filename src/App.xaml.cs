@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Windows;
@@ -30,6 +31,36 @@ namespace ESOTradeDesktop
 			Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
 			try
 			{
+				// Opening the user config brings a corrupt file to light here. Deleting it makes
+				// the settings load from their defaults.
+				ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
+			}
+			catch (ConfigurationErrorsException ex)
+			{
+				string filename = ex.Filename;
+
+				Util.LogError(ex);
+				if (File.Exists(filename))
+					File.Delete(filename);
+			}
+
+			// UpgradeRequired defaults to true, so a fresh settings file copies the previous
+			// version's values once.
+			if (Settings.Default.UpgradeRequired)
+			{
+				Settings.Default.Upgrade();
+				Settings.Default.UpgradeRequired = false;
+				Settings.Default.Save();
+			}
+
+			// The chosen language applies to every text from here on, and to the sync thread.
+			CultureInfo.DefaultThreadCurrentUICulture = Settings.Default.Culture;
+			CultureInfo.DefaultThreadCurrentCulture = Settings.Default.Culture;
+			Thread.CurrentThread.CurrentUICulture = Settings.Default.Culture;
+			Thread.CurrentThread.CurrentCulture = Settings.Default.Culture;
+
+			try
+			{
 				// Opening the lock file exclusively keeps a single instance. A second copy fails
 				// here and exits. The handle stays open until OnExit.
 				_lockedFS = System.IO.File.Open("TTC_Lock", System.IO.FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
@@ -51,30 +82,6 @@ namespace ESOTradeDesktop
 			{
 				MessageBox.Show(StringResource.ErrorUnableToDetectServerRegion);
 				Environment.Exit(0);
-			}
-
-			try
-			{
-				// Opening the user config brings a corrupt file to light here. Deleting it makes
-				// the settings load from their defaults.
-				ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
-			}
-			catch (ConfigurationErrorsException ex)
-			{
-				string filename = ex.Filename;
-
-				Util.LogError(ex);
-				if (File.Exists(filename))
-					File.Delete(filename);
-			}
-
-			// UpgradeRequired defaults to true, so a fresh settings file copies the previous
-			// version's values once.
-			if (Settings.Default.UpgradeRequired)
-			{
-				Settings.Default.Upgrade();
-				Settings.Default.UpgradeRequired = false;
-				Settings.Default.Save();
 			}
 
 			Thread t = new Thread(TTCCmd.Instance.Initialize);

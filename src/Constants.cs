@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Reflection;
 
@@ -13,8 +14,12 @@ namespace ESOTradeDesktop
         {
             get
             {
-                // SiteUri is null when the region is neither EU nor NA, so callers must check for
-                // null.
+                // The SiteUri setting, when set, points the client at another site (a local stand-in).
+                // Else SiteUri is null when the region is neither EU nor NA, so callers must check
+                // for null.
+                string configured = ConfigurationManager.AppSettings["SiteUri"];
+                if (!string.IsNullOrEmpty(configured))
+                    return new Uri(configured);
                 switch (ServerRegion)
                 {
                     case ServerRegion.EU:
@@ -52,5 +57,28 @@ namespace ESOTradeDesktop
         /// </summary>
         public static readonly String PriceTablePath = Path.Combine(AddonDirectory, "PriceTable.lua");
         public static readonly Version ClientVersion = Assembly.GetExecutingAssembly().GetName().Version;
+    }
+
+    public enum MessageType {
+        Normal,
+        Warning,
+        Error,
+        Success,
+        Info
+    }
+
+    /// <summary>
+    /// Unknown is the default until a region is detected.
+    /// </summary>
+    public enum ServerRegion {
+        NA,
+        EU,
+        Unknown
+    }
+
+    public enum AutoStartMethod {
+        None,
+        StartWithWindows,
+        StartESO
     }
 }

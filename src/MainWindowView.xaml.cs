@@ -17,6 +17,13 @@ namespace ESOTradeDesktop
 
 		public MainWindowView()
 		{
+			// The language is chosen on the first start, before the agreement.
+			if (Settings.Default.ShowLanguageSelector)
+			{
+				var languageSelectorView = new LanguageSelectorView();
+				languageSelectorView.ShowDialog();
+			}
+
 			// The agreement must be accepted first. If the dialog closes without setting the flag,
 			// the process exits.
 			if (!Settings.Default.HasAgreedToAgreement)
