@@ -10,7 +10,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
-using System.Web;
 using System.Web.Script.Serialization;
 using ESOTradeDesktop.JsonModels;
 
@@ -115,7 +114,7 @@ namespace MarketPortal
 					if (!string.IsNullOrEmpty(request.QueryString["uid"]))
 						account.GameUID = request.QueryString["uid"];
 					Write(response, "text/html", account.GameUID != null
-						? "<p>Game UID: " + HttpUtility.HtmlEncode(account.GameUID) + "</p>"
+						? "<p>Game UID: " + WebUtility.HtmlEncode(account.GameUID) + "</p>"
 						: "<form action=\"/Account/SetGameUID\"><input type=\"hidden\" name=\"platform\" value=\"pc\" />Game UID: <input name=\"uid\" value=\"@\" /> <input type=\"submit\" /></form>");
 					return;
 				case "/api/IsUserAuthorizedToPost":
@@ -176,7 +175,7 @@ namespace MarketPortal
 			if (string.IsNullOrEmpty(user))
 			{
 				Write(response, "text/html", "<p>Stand-in sign-in: add user=NAME to this address.</p><form action=\"/Account/Login\">"
-					+ "<input type=\"hidden\" name=\"returnUrl\" value=\"" + HttpUtility.HtmlAttributeEncode(returnUrl) + "\" />"
+					+ "<input type=\"hidden\" name=\"returnUrl\" value=\"" + WebUtility.HtmlEncode(returnUrl) + "\" />"
 					+ "User: <input name=\"user\" /> <input type=\"submit\" /></form>");
 				return;
 			}
