@@ -539,7 +539,7 @@ namespace ESOTradeDesktop
 				JsonModels.PostTradeResult updateResult = serializer.Deserialize<JsonModels.PostTradeResult>(result);
 				if (updateResult.IsSuccess)
 				{
-					foreach (var trade in _currentListings)
+					foreach (var trade in _currentListings.Where(x => x.GuildName == newGuildKioskInfo.GuildName))
 					{
 						trade.GuildKioskLocationID = newGuildKioskInfo.KioskLocationID;
 					}
