@@ -144,22 +144,12 @@ namespace Lua
 			_pos++;
 		}
 
-		// Skips white space and comments, then returns the next character ('\0' at the end).
+		// Skips white space, then returns the next character ('\0' at the end).
 		private char Peek()
 		{
-			while (_pos < _text.Length)
-			{
-				if (char.IsWhiteSpace(_text[_pos]))
-					_pos++;
-				else if (string.CompareOrdinal(_text, _pos, "--", 0, 2) == 0)
-				{
-					while (_pos < _text.Length && _text[_pos] != '\n')
-						_pos++;
-				}
-				else
-					return _text[_pos];
-			}
-			return '\0';
+			while (_pos < _text.Length && char.IsWhiteSpace(_text[_pos]))
+				_pos++;
+			return _pos < _text.Length ? _text[_pos] : '\0';
 		}
 
 		private FormatException Error(string what)
