@@ -26,6 +26,7 @@ namespace ESOTradeDesktop.JsonModels {
             Item = new ESOItem(luaModel);
             Amount = luaModel.Amount;
             var totalPrice = luaModel.TotalPrice;
+            TotalPrice = totalPrice;
             // Rounded to 2 decimals, e.g. 1000 for 3 units gives 333.33.
             UnitPrice = (float)Math.Round((float)totalPrice / Amount, 2);
         }

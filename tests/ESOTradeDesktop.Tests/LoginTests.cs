@@ -78,6 +78,7 @@ namespace ESOTradeDesktop.Tests
 
 			Assert.True(posted.IsSuccess);
 			Assert.Equal(own.Count, listed.Count);
+			Assert.Equal(1000, listed.Single(x => x.TradeAsset.Item.ID == 27036).TradeAsset.TotalPrice);
 			for (int i = 0; i < own.Count; i++)
 			{
 				Assert.True(listed[i].IsEntryEqual(own[i]));
