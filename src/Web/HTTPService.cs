@@ -31,14 +31,18 @@ namespace ESOTradeDesktop.Web
 
 		public static CheckAuthorizeResult GetCheckAuthResult()
 		{
-			// Copies the embedded browser's session cookies so that this request goes out as the
-			// signed-in user.
-			_webClient.SyncIECookies();
+			string result;
+			lock (_webClientLock)
+			{
+				// Copies the embedded browser's session cookies so that this request goes out as the
+				// signed-in user.
+				_webClient.SyncIECookies();
 
-			System.UriBuilder uriBuilder = new System.UriBuilder(Constants.SiteUri);
-			uriBuilder.Path = "/api/IsUserAuthorizedToPost";
+				System.UriBuilder uriBuilder = new System.UriBuilder(Constants.SiteUri);
+				uriBuilder.Path = "/api/IsUserAuthorizedToPost";
 
-			var result = _webClient.DownloadString(uriBuilder.Uri);
+				result = _webClient.DownloadString(uriBuilder.Uri);
+			}
 
 			JavaScriptSerializer js = new JavaScriptSerializer();
 			return js.Deserialize<CheckAuthorizeResult>(result);

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using System.Web.Script.Serialization;
 using ESOTradeDesktop.JsonModels;
 using ESOTradeDesktop.Resources;
@@ -62,6 +66,36 @@ namespace ESOTradeDesktop.Tests
 			var error = Assert.Throws<Exception>(() => TTCCmd.Instance.AttemptLogin());
 			Assert.Equal(StringResource.ErrorCantConnectToServer, error.Message);
 			Assert.False(TTCCmd.Instance.IsBusy);
+		}
+
+		[Fact]
+		public async Task LoginCheckWaitsForARequestInFlightOnTheSharedClient()
+		{
+			TestEnvironment.SignIn("carol", setGameUID: true);
+			var slowSite = new TcpListener(IPAddress.Loopback, 0);
+			slowSite.Start();
+			try
+			{
+				var slowUri = new UriBuilder(Constants.SiteUri) { Port = ((IPEndPoint)slowSite.LocalEndpoint).Port }.Uri;
+				var slowRequest = Task.Run(() => HTTPService.Get(slowUri));
+				using (var connection = slowSite.AcceptTcpClient())
+				{
+					// The request is in flight on the shared client when the login check starts.
+					var stream = connection.GetStream();
+					stream.Read(new byte[4096], 0, 4096);
+					var check = Task.Run(() => HTTPService.GetCheckAuthResult());
+					await Task.Delay(500);
+					byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok");
+					stream.Write(reply, 0, reply.Length);
+
+					Assert.Equal("ok", await slowRequest);
+					Assert.True((await check).IsLoggedIn);
+				}
+			}
+			finally
+			{
+				slowSite.Stop();
+			}
 		}
 
 		[Fact]
