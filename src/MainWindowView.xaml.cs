@@ -71,6 +71,11 @@ namespace ESOTradeDesktop
 			};
 			ni.ContextMenu = new System.Windows.Forms.ContextMenu();
 			ni.ContextMenu.MenuItems.Add(mi);
+			// Closing the window, by its X or by Exit, takes the tray icon away with it.
+			Closed += delegate(object sender, EventArgs args)
+			{
+				ni.Dispose();
+			};
 
 			var commandLineArgs = Environment.GetCommandLineArgs();
 			// The argument must be exactly "Silent" to start hidden in the tray.
