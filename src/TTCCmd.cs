@@ -664,7 +664,7 @@ namespace ESOTradeDesktop
 								SelfGuildKioskInfo cachedGuildInfo = selfGuildsKioskInfo[guild];
 								// A guild can appear under several account keys. The kiosk ID from
 								// the newest LastUpdate wins, and on a tie the later key wins.
-								if (luaGuild.KioskLocationID != cachedGuildInfo.KioskLocationID && luaGuild.LastUpdate >= cachedGuildInfo.LastUpdateTimeStamp)
+								if (luaGuild.LastUpdate >= cachedGuildInfo.LastUpdateTimeStamp)
 								{
 									cachedGuildInfo.LastUpdateTimeStamp = luaGuild.LastUpdate;
 									cachedGuildInfo.KioskLocationID = luaGuild.KioskLocationID;
