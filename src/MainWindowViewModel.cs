@@ -117,9 +117,8 @@ namespace ESOTradeDesktop
             {
                 ConsoleMessages.Add(e);
 
-                // The log keeps at most 100 entries, dropping the oldest. This is the same figure
-                // as Constants.MessageListMaxCount, but the literal is written here.
-                if (ConsoleMessages.Count > 100)
+                // The log keeps at most 100 entries, dropping the oldest.
+                if (ConsoleMessages.Count > Constants.MessageListMaxCount)
                 {
                     ConsoleMessages.RemoveAt(0);
                 }

@@ -102,7 +102,7 @@ namespace ESOTradeDesktop
 
 			_watcher = new FileSystemWatcher();
 			_watcher.Path = Constants.SavedVariableDirectory;
-			_watcher.Filter = "TamrielTradeCentre.lua";
+			_watcher.Filter = Constants.SavedVariableFileName;
 			_watcher.NotifyFilter = NotifyFilters.LastWrite;
 			_watcher.Changed += new FileSystemEventHandler(SavedVarFile_Changed);
 			_watcher.EnableRaisingEvents = true;
@@ -144,7 +144,7 @@ namespace ESOTradeDesktop
 				_messageBuffer.Enqueue(cmsg);
 				// Messages queue only while nobody handles MessageReceived. The queue keeps the
 				// newest 100 and drops the oldest.
-				if (_messageBuffer.Count > 100)
+				if (_messageBuffer.Count > Constants.MessageListMaxCount)
 					_messageBuffer.Dequeue();
 			}
 		}
@@ -327,7 +327,7 @@ namespace ESOTradeDesktop
 						// target file already exists.
 						File.Delete(Constants.PriceTablePath);
 
-						foreach (string targetFile in Directory.GetFiles(Constants.AddonDirectory, "ItemLookUpTable_*.lua"))
+						foreach (string targetFile in Directory.GetFiles(Constants.AddonDirectory, Constants.ItemLookUpTablePattern))
 						{
 							File.Delete(targetFile);
 						}
@@ -557,7 +557,7 @@ namespace ESOTradeDesktop
 
 		private void ParseAndUpload()
 		{
-			string path = Path.Combine(Constants.SavedVariableDirectory, "TamrielTradeCentre.lua");
+			string path = Path.Combine(Constants.SavedVariableDirectory, Constants.SavedVariableFileName);
 			if (!File.Exists(path))
 				return;
 
@@ -601,7 +601,7 @@ namespace ESOTradeDesktop
 
 						// Accounts whose saved data has ActualVersion below 7 are skipped
 						// entirely.
-						if (accVar.ActualVersion < 7)
+						if (accVar.ActualVersion < Constants.MinSupportedSavedVarVersion)
 							continue;
 
 						LuaModels.DataLuaModel data;
@@ -626,13 +626,13 @@ namespace ESOTradeDesktop
 							var apiModels = JsonModels.APIAutoRecordEntryModel.ParseListFromLua(data.AutoRecordEntries, parsed).OrderBy(x => x.DiscoverUnixTime);
 							// Number of batches is the ceiling of count / 100. For example, 250
 							// entries give 3 batches of 100, 100 and 50.
-							c = (int)Math.Ceiling(apiModels.Count() / 100f);
+							c = (int)Math.Ceiling(apiModels.Count() / (float)Constants.PostBatchSize);
 
 							for (int i = 0; i < c; i++)
 							{
 								if (_isStopping)
 									break;
-								UploadAutoRecordedEntries(apiModels.Skip(i * 100).Take(100));
+								UploadAutoRecordedEntries(apiModels.Skip(i * Constants.PostBatchSize).Take(Constants.PostBatchSize));
 							}
 
 							// Item links are sent only when the set filled by ParseListFromLua is
@@ -640,12 +640,12 @@ namespace ESOTradeDesktop
 							// with 500 entries the set must hold fewer than 100.
 							if (parsed.Count < apiModels.Count() / 5 && accVar.ClientCulture.ToLower() == "en")
 							{
-								c = (int)Math.Ceiling(parsed.Count / 100f);
+								c = (int)Math.Ceiling(parsed.Count / (float)Constants.PostBatchSize);
 								for (int i = 0; i < c; i++)
 								{
 									if (_isStopping)
 										break;
-									UploadUnregisteredItemLinks(parsed.Skip(i * 100).Take(100));
+									UploadUnregisteredItemLinks(parsed.Skip(i * Constants.PostBatchSize).Take(Constants.PostBatchSize));
 								}
 							}
 						}
@@ -712,20 +712,20 @@ namespace ESOTradeDesktop
 							tradeEntriesToPost.AddRange(parsedTradeEntry);
 							tradeEntriesToDelete.AddRange(uploadedList);
 
-							int count = (int)Math.Ceiling(tradeEntriesToDelete.Count / 100f);
+							int count = (int)Math.Ceiling(tradeEntriesToDelete.Count / (float)Constants.PostBatchSize);
 							for (int i = 0; i < count; i++)
 							{
 								if (_isStopping)
 									break;
-								DeleteTrades(tradeEntriesToDelete.Skip(i * 100).Take(100));
+								DeleteTrades(tradeEntriesToDelete.Skip(i * Constants.PostBatchSize).Take(Constants.PostBatchSize));
 							}
 
-							count = (int)Math.Ceiling(tradeEntriesToPost.Count / 100f);
+							count = (int)Math.Ceiling(tradeEntriesToPost.Count / (float)Constants.PostBatchSize);
 							for (int i = 0; i < count; i++)
 							{
 								if (_isStopping)
 									break;
-								PostTrades(tradeEntriesToPost.Skip(i * 100).Take(100));
+								PostTrades(tradeEntriesToPost.Skip(i * Constants.PostBatchSize).Take(Constants.PostBatchSize));
 							}
 
 							// Only guilds that already had listings, and whose parsed kiosk ID
