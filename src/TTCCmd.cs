@@ -269,8 +269,8 @@ namespace ESOTradeDesktop
 			try
 			{
 				string result = Web.HTTPService.Get(builder.Uri);
-				JavaScriptSerializer serailizer = new JavaScriptSerializer();
-				_currentListings = serailizer.Deserialize<List<JsonModels.ESOTradeEntry>>(result);
+				JavaScriptSerializer serializer = new JavaScriptSerializer();
+				_currentListings = serializer.Deserialize<List<JsonModels.ESOTradeEntry>>(result);
 			}
 			catch (Exception ex)
 			{
@@ -310,8 +310,8 @@ namespace ESOTradeDesktop
 			try
 			{
 				string result = Web.HTTPService.Get(u.Uri);
-				JavaScriptSerializer serailizer = new JavaScriptSerializer();
-				JsonModels.GetClientVersionResult gcvResult = serailizer.Deserialize<JsonModels.GetClientVersionResult>(result);
+				JavaScriptSerializer serializer = new JavaScriptSerializer();
+				JsonModels.GetClientVersionResult gcvResult = serializer.Deserialize<JsonModels.GetClientVersionResult>(result);
 
 				if (gcvResult.IsSuccess)
 				{
@@ -446,7 +446,7 @@ namespace ESOTradeDesktop
 			{
 				// Listings are removed from the local list by reference, and the response body is
 				// not inspected.
-				string result = Web.HTTPService.PostJson(u.Uri, tradeEntries.Select(x => x.ID).ToList());
+				Web.HTTPService.PostJson(u.Uri, tradeEntries.Select(x => x.ID).ToList());
 				foreach (var entry in tradeEntries)
 					_currentListings.Remove(entry);
 
@@ -454,7 +454,7 @@ namespace ESOTradeDesktop
 			}
 			catch (Exception ex)
 			{
-				SendMessage(string.Format(Resources.StringResource.MsgDeleteTradeFail), MessageType.Error);
+				SendMessage(Resources.StringResource.MsgDeleteTradeFail, MessageType.Error);
 				Util.LogError(ex);
 			}
 			UpdateStatus(Resources.StringResource.Ready);
@@ -470,7 +470,7 @@ namespace ESOTradeDesktop
 			u.Path = "/api/PC/Trade/PostAutoRecordedEntry";
 			try
 			{
-				string result = Web.HTTPService.PostJson(u.Uri, entryModels.ToList());
+				Web.HTTPService.PostJson(u.Uri, entryModels.ToList());
 				foreach (var entry in entryModels)
 				{
 					SendMessage(string.Format(Resources.StringResource.MsgPostTradeSuccess, entry.TradeAsset.Item.Name), MessageType.Success);
@@ -483,13 +483,13 @@ namespace ESOTradeDesktop
 					SendMessage(Resources.StringResource.ErrorClientOutOfDate, MessageType.Error);
 				else
 				{
-					SendMessage(string.Format(Resources.StringResource.MsgPostTradeFail), MessageType.Error);
+					SendMessage(Resources.StringResource.MsgPostTradeFail, MessageType.Error);
 					Util.LogError(ex);
 				}
 			}
 			catch (Exception ex)
 			{
-				SendMessage(string.Format(Resources.StringResource.MsgPostTradeFail), MessageType.Error);
+				SendMessage(Resources.StringResource.MsgPostTradeFail, MessageType.Error);
 				Util.LogError(ex);
 			}
 			// The mark advances whether or not the post succeeded. Math.Max keeps it from moving
@@ -512,7 +512,7 @@ namespace ESOTradeDesktop
 			{
 				// Duplicate item links within one batch are sent once.
 				var itemLinks = tradeEntries.Select(x => x.TradeAsset.Item.ItemLink).Distinct();
-				string result = Web.HTTPService.PostJson(u.Uri, itemLinks.ToList());
+				Web.HTTPService.PostJson(u.Uri, itemLinks.ToList());
 			}
 			catch (Exception ex)
 			{
@@ -618,7 +618,7 @@ namespace ESOTradeDesktop
 						}
 
 						HashSet<JsonModels.ESOTradeEntry> parsed = new HashSet<JsonModels.ESOTradeEntry>();
-						int c = 0;
+						int count = 0;
 						if (settings.EnableAutoRecordStoreEntries && data.AutoRecordEntries != null)
 						{
 							// Sorted oldest first, so every batch of 100 advances the saved
@@ -626,9 +626,9 @@ namespace ESOTradeDesktop
 							var apiModels = JsonModels.APIAutoRecordEntryModel.ParseListFromLua(data.AutoRecordEntries, parsed).OrderBy(x => x.DiscoverUnixTime);
 							// Number of batches is the ceiling of count / 100. For example, 250
 							// entries give 3 batches of 100, 100 and 50.
-							c = (int)Math.Ceiling(apiModels.Count() / (float)Constants.PostBatchSize);
+							count = (int)Math.Ceiling(apiModels.Count() / (float)Constants.PostBatchSize);
 
-							for (int i = 0; i < c; i++)
+							for (int i = 0; i < count; i++)
 							{
 								if (_isStopping)
 									break;
@@ -640,8 +640,8 @@ namespace ESOTradeDesktop
 							// with 500 entries the set must hold fewer than 100.
 							if (parsed.Count < apiModels.Count() / 5 && accVar.ClientCulture.ToLower() == "en")
 							{
-								c = (int)Math.Ceiling(parsed.Count / (float)Constants.PostBatchSize);
-								for (int i = 0; i < c; i++)
+								count = (int)Math.Ceiling(parsed.Count / (float)Constants.PostBatchSize);
+								for (int i = 0; i < count; i++)
 								{
 									if (_isStopping)
 										break;
@@ -702,10 +702,10 @@ namespace ESOTradeDesktop
 							for (int i = parsedTradeEntry.Count - 1; i >= 0; i--)
 							{
 								var parsedEntry = parsedTradeEntry[i];
-								var tmp = uploadedList.FirstOrDefault(x => x.IsEntryEqual(parsedEntry));
-								if (tmp != null)
+								var uploadedEntry = uploadedList.FirstOrDefault(x => x.IsEntryEqual(parsedEntry));
+								if (uploadedEntry != null)
 								{
-									uploadedList.Remove(tmp);
+									uploadedList.Remove(uploadedEntry);
 									parsedTradeEntry.RemoveAt(i);
 								}
 							}
