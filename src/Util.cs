@@ -129,12 +129,10 @@ namespace ESOTradeDesktop
 				// There is one file per local day, named yyyy-MM-dd.log, and each entry is
 				// appended to it.
 				var fileName = DateTime.Now.ToString("yyyy-MM-dd") + ".log";
-				// Combining a single element gives just the folder name, so logs go to ErrorLog
-				// under the current directory.
-				var directoryPath = System.IO.Path.Combine(new[] { ErrorLogFolderName });
-				var filePath = System.IO.Path.Combine(directoryPath, fileName);
+				// Logs go to ErrorLog under the current directory.
+				var filePath = System.IO.Path.Combine(ErrorLogFolderName, fileName);
 
-				Directory.CreateDirectory(directoryPath);
+				Directory.CreateDirectory(ErrorLogFolderName);
 
 				using (StreamWriter sw = new StreamWriter(filePath, true))
 				{
