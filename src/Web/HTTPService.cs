@@ -127,9 +127,9 @@ namespace ESOTradeDesktop.Web
 				SetCommonHeaders();
 
 				// The query is appended to AbsoluteUri, so uri should not already carry a query.
-				var postData = data == null ? string.Empty : "?" + NameValueCollectionToString(data);
+				var query = data == null ? string.Empty : "?" + NameValueCollectionToString(data);
 
-				result = _webClient.DownloadString(uri.AbsoluteUri + postData);
+				result = _webClient.DownloadString(uri.AbsoluteUri + query);
 			}
 			return result;
 		}
