@@ -25,18 +25,16 @@ namespace ESOTradeDesktop.JsonModels {
         public ESOTradeAsset(TradeAssetLuaModel luaModel) {
             Item = new ESOItem(luaModel);
             Amount = luaModel.Amount;
-            var totalPrice = luaModel.TotalPrice;
-            TotalPrice = totalPrice;
+            TotalPrice = luaModel.TotalPrice;
             // Rounded to 2 decimals, e.g. 1000 for 3 units gives 333.33.
-            UnitPrice = (float)Math.Round((float)totalPrice / Amount, 2);
+            UnitPrice = (float)Math.Round((float)TotalPrice / Amount, 2);
         }
 
         /// <summary>
         /// Compares the rounded unit price, so equal totals over the same amount match.
         /// </summary>
         public bool IsAssetEqual(ESOTradeAsset other) {
-            var result = Item.IsItemEqual(other.Item) && other.Amount == Amount && other.UnitPrice == UnitPrice;
-            return result;
+            return Item.IsItemEqual(other.Item) && other.Amount == Amount && other.UnitPrice == UnitPrice;
         }
     }
 }
