@@ -79,7 +79,7 @@ namespace ESOTradeDesktop
 		{
 			UpdateStatus(Resources.StringResource.Ready);
 
-			if (Properties.Settings.Default.AutoStartMethod == 2)
+			if (Properties.Settings.Default.AutoStartMethod == (int)AutoStartMethod.StartESO)
 			{
 				try
 				{
