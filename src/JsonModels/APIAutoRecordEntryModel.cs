@@ -35,9 +35,9 @@ namespace ESOTradeDesktop.JsonModels {
             var now = (long)(DateTime.Now.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
             // Days since Monday 00:00 UTC, with the fraction kept; the epoch began on a Thursday,
             // hence the 4-day shift.
-            var unixTimeWeek = ((now - 4f * 24 * 3600) / (24 * 3600) % 7);
+            var daysSinceMonday = ((now - 4f * 24 * 3600) / (24 * 3600) % 7);
             // Monday 12:00 UTC of the current week.
-            var rangeStart = (int)(now - unixTimeWeek * 3600 * 24) + 12 * 3600;
+            var rangeStart = (int)(now - daysSinceMonday * 3600 * 24) + 12 * 3600;
             if (rangeStart > now) {
                 rangeStart -= 7 * 24 * 3600; // before monday noon (UTC) the range starts on the previous week
             }
