@@ -140,8 +140,11 @@ namespace ESOTradeDesktop.Web
 		/// </summary>
 		public static void SetAjaxHeader()
 		{
-			SetHeader("X-Requested-With", "XMLHttpRequest");
-			SetHeader("X-Prototype-Version", "1.7");
+			lock (_webClientLock)
+			{
+				SetHeader("X-Requested-With", "XMLHttpRequest");
+				SetHeader("X-Prototype-Version", "1.7");
+			}
 		}
 
 		public static void SetHeader(string headerName, string value)
