@@ -617,13 +617,13 @@ namespace ESOTradeDesktop
 								throw new Exception("Unknown Server Region");
 						}
 
-						HashSet<JsonModels.ESOTradeEntry> parsed = new HashSet<JsonModels.ESOTradeEntry>();
+						HashSet<JsonModels.ESOTradeEntry> entriesWithoutItemID = new HashSet<JsonModels.ESOTradeEntry>();
 						int count = 0;
 						if (settings.EnableAutoRecordStoreEntries && data.AutoRecordEntries != null)
 						{
 							// Sorted oldest first, so every batch of 100 advances the saved
 							// discover-time mark in order.
-							var apiModels = JsonModels.APIAutoRecordEntryModel.ParseListFromLua(data.AutoRecordEntries, parsed).OrderBy(x => x.DiscoverUnixTime);
+							var apiModels = JsonModels.APIAutoRecordEntryModel.ParseListFromLua(data.AutoRecordEntries, entriesWithoutItemID).OrderBy(x => x.DiscoverUnixTime);
 							// Number of batches is the ceiling of count / 100. For example, 250
 							// entries give 3 batches of 100, 100 and 50.
 							count = (int)Math.Ceiling(apiModels.Count() / (float)Constants.PostBatchSize);
@@ -638,14 +638,14 @@ namespace ESOTradeDesktop
 							// Item links are sent only when the set filled by ParseListFromLua is
 							// under a fifth of the entries and the culture is "en". For example,
 							// with 500 entries the set must hold fewer than 100.
-							if (parsed.Count < apiModels.Count() / 5 && accVar.ClientCulture.ToLower() == "en")
+							if (entriesWithoutItemID.Count < apiModels.Count() / 5 && accVar.ClientCulture.ToLower() == "en")
 							{
-								count = (int)Math.Ceiling(parsed.Count / (float)Constants.PostBatchSize);
+								count = (int)Math.Ceiling(entriesWithoutItemID.Count / (float)Constants.PostBatchSize);
 								for (int i = 0; i < count; i++)
 								{
 									if (_isStopping)
 										break;
-									UploadUnregisteredItemLinks(parsed.Skip(i * Constants.PostBatchSize).Take(Constants.PostBatchSize));
+									UploadUnregisteredItemLinks(entriesWithoutItemID.Skip(i * Constants.PostBatchSize).Take(Constants.PostBatchSize));
 								}
 							}
 						}
