@@ -27,11 +27,11 @@ namespace ESOTradeDesktop
 
 		public static void CreateShortCut(Environment.SpecialFolder folder, string arguments)
 		{
-			var iconLocation = Environment.GetFolderPath(folder);
+			var shortcutFolder = Environment.GetFolderPath(folder);
 			var shell = new WshShell();
 			// The shortcut file is named after the application, which is the same path
 			// RemoveShortCut deletes.
-			var shortcut = (IWshShortcut)shell.CreateShortcut(System.IO.Path.Combine(iconLocation, StringResource.ApplicationName + ".lnk"));
+			var shortcut = (IWshShortcut)shell.CreateShortcut(System.IO.Path.Combine(shortcutFolder, StringResource.ApplicationName + ".lnk"));
 			shortcut.TargetPath = Assembly.GetExecutingAssembly().Location;
 			shortcut.Arguments = arguments;
 			shortcut.Save();
@@ -42,8 +42,8 @@ namespace ESOTradeDesktop
 
 		public static void RemoveShortCut(Environment.SpecialFolder folder)
 		{
-			var iconLocation = Environment.GetFolderPath(folder);
-			File.Delete(System.IO.Path.Combine(iconLocation, StringResource.ApplicationName + ".lnk"));
+			var shortcutFolder = Environment.GetFolderPath(folder);
+			File.Delete(System.IO.Path.Combine(shortcutFolder, StringResource.ApplicationName + ".lnk"));
 		}
 
 		/// <summary>
