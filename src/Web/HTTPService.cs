@@ -85,13 +85,13 @@ namespace ESOTradeDesktop.Web
 				// Serializes using the runtime type of obj, so a null obj throws here.
 				var serializer = new DataContractJsonSerializer(obj.GetType());
 				string postData = null;
-				using (var writer = new MemoryStream())
+				using (var stream = new MemoryStream())
 				{
-					serializer.WriteObject(writer, obj);
-					writer.Flush();
+					serializer.WriteObject(stream, obj);
+					stream.Flush();
 					// Rewinds the stream so the JSON just written can be read back as a string.
-					writer.Position = 0;
-					using (var reader = new StreamReader(writer))
+					stream.Position = 0;
+					using (var reader = new StreamReader(stream))
 					{
 						postData = reader.ReadToEnd();
 					}
