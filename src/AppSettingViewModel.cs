@@ -56,10 +56,8 @@ namespace ESOTradeDesktop
             dialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
             dialog.Filter = "(*.*)|*.*";
 
-            var rv = dialog.ShowDialog();
-
             // ShowDialog returns a nullable bool, so cancel and null both leave ESOPath unchanged.
-            if (rv != true)
+            if (dialog.ShowDialog() != true)
                 return;
 
             this.ESOPath = dialog.FileName;
