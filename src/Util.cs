@@ -43,7 +43,7 @@ namespace ESOTradeDesktop
 		public static void RemoveShortCut(Environment.SpecialFolder folder)
 		{
 			var shortcutFolder = Environment.GetFolderPath(folder);
-			File.Delete(System.IO.Path.Combine(shortcutFolder, StringResource.ApplicationName + ".lnk"));
+			System.IO.File.Delete(System.IO.Path.Combine(shortcutFolder, StringResource.ApplicationName + ".lnk"));
 		}
 
 		/// <summary>
@@ -76,7 +76,7 @@ namespace ESOTradeDesktop
 			// This relative path resolves against the current directory, which App.OnStartup sets
 			// to the executable's folder. The file is looked for three levels above it.
 			var userSettingsPath = System.IO.Path.GetFullPath("../../../UserSettings.txt");
-			if (!File.Exists(userSettingsPath))
+			if (!System.IO.File.Exists(userSettingsPath))
 				return ServerRegion.Unknown;
 			using (var sr = new StringReader(ReadFile(userSettingsPath)))
 			{
